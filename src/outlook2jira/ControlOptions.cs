@@ -94,13 +94,13 @@ namespace outlook2jira
             // 
             resources.ApplyResources(textBoxJiraUrl, "textBoxJiraUrl");
             textBoxJiraUrl.Name = "textBoxJiraUrl";
-            textBoxJiraUrl.KeyPress += new KeyPressEventHandler(textBoxJiraUrl_KeyPress);
+            textBoxJiraUrl.TextChanged += new EventHandler(textBoxJiraUrl_TextChanged);
             // 
             // textBoxUsername
             // 
             resources.ApplyResources(textBoxUsername, "textBoxUsername");
             textBoxUsername.Name = "textBoxUsername";
-            textBoxUsername.KeyPress += new KeyPressEventHandler(textBoxUsername_KeyPress);
+            textBoxUsername.TextChanged += new EventHandler(textBoxUsername_TextChanged);
             // 
             // labelJiraUrl
             // 
@@ -122,7 +122,7 @@ namespace outlook2jira
             resources.ApplyResources(textBoxPassword, "textBoxPassword");
             textBoxPassword.Name = "textBoxPassword";
             textBoxPassword.UseSystemPasswordChar = true;
-            textBoxPassword.KeyPress += new KeyPressEventHandler(textBoxPassword_KeyPress);
+            textBoxPassword.TextChanged += new EventHandler(textBoxPassword_TextChanged);
             // 
             // groupBoxConnection
             // 
@@ -165,14 +165,14 @@ namespace outlook2jira
             resources.ApplyResources(checkBoxAssign, "checkBoxAssign");
             checkBoxAssign.Name = "checkBoxAssign";
             checkBoxAssign.UseVisualStyleBackColor = true;
-            checkBoxAssign.MouseClick += new MouseEventHandler(checkBoxAssign_MouseClick);
+            checkBoxAssign.CheckedChanged += new EventHandler(checkBoxAssign_CheckedChanged);
             // 
             // checkBoxHeaderInformation
             // 
             resources.ApplyResources(checkBoxHeaderInformation, "checkBoxHeaderInformation");
             checkBoxHeaderInformation.Name = "checkBoxHeaderInformation";
             checkBoxHeaderInformation.UseVisualStyleBackColor = true;
-            checkBoxHeaderInformation.MouseClick += new MouseEventHandler(checkBoxHeaderInformation_MouseClick);
+            checkBoxHeaderInformation.CheckedChanged += new EventHandler(checkBoxHeaderInformation_CheckedChanged);
             // 
             // labelProjectMapping
             // 
@@ -184,7 +184,7 @@ namespace outlook2jira
             textBoxProjectMapping.AcceptsReturn = true;
             resources.ApplyResources(textBoxProjectMapping, "textBoxProjectMapping");
             textBoxProjectMapping.Name = "textBoxProjectMapping";
-            textBoxProjectMapping.KeyPress += new KeyPressEventHandler(textBoxProjectMapping_KeyPress);
+            textBoxProjectMapping.TextChanged += new EventHandler(textBoxProjectMapping_TextChanged);
             // 
             // groupBoxLogging
             // 
@@ -206,7 +206,7 @@ namespace outlook2jira
             resources.ApplyResources(checkBoxLogging, "checkBoxLogging");
             checkBoxLogging.Name = "checkBoxLogging";
             checkBoxLogging.UseVisualStyleBackColor = true;
-            checkBoxLogging.MouseClick += new MouseEventHandler(checkBoxLogging_MouseClick);
+            checkBoxLogging.CheckedChanged += new EventHandler(checkBoxLogging_CheckedChanged);
             // 
             // labeldralaNo
             // 
@@ -248,25 +248,20 @@ namespace outlook2jira
             // Obtain the property page site through the internal IOleObject interface.
             Type userControlType = typeof(UserControl);
             // IOleObject is internal to Windows Forms, so it is reached by reflection; a framework
-            // without this nested type makes the page fail to load.
+            // without this nested type (Mono) leaves the site null.
             Type oleObjectType = userControlType.Assembly.GetType("System.Windows.Forms.UnsafeNativeMethods+IOleObject");
-            if (oleObjectType == null)
-            {
-                throw new InvalidOperationException("Could not get 'System.Windows.Forms.UnsafeNativeMethods+IOleObject'.");
-            }
-            MethodInfo getClientSite = oleObjectType.GetMethod("GetClientSite");
-            if (getClientSite == null)
-            {
-                throw new InvalidOperationException("Could not get method 'IOleObject.GetClientSite'.");
-            }
+            MethodInfo getClientSite = oleObjectType == null ? null : oleObjectType.GetMethod("GetClientSite");
             // Stays null if the client site is not a PropertyPageSite; IsDirty then still tracks
             // state but never notifies Outlook.
-            site = getClientSite.Invoke(this, null) as Microsoft.Office.Interop.Outlook.PropertyPageSite;
+            if (getClientSite != null)
+            {
+                site = getClientSite.Invoke(this, null) as Microsoft.Office.Interop.Outlook.PropertyPageSite;
+            }
 
             labelVersion.Text = "build " + AssemblyVersion;
 
-            // Setting Text here raises no KeyPress, so loading stored values leaves the page
-            // clean.
+            // Setting the values here raises TextChanged and CheckedChanged, so the page is marked
+            // clean once they are loaded.
             textBoxJiraUrl.Text = storageItem.UserProperties["jiraUrl"].Value;
             textBoxUsername.Text = storageItem.UserProperties["jiraUsername"].Value;
             textBoxPassword.Text = storageItem.UserProperties["jiraPassword"].Value;
@@ -274,6 +269,7 @@ namespace outlook2jira
             checkBoxHeaderInformation.Checked = storageItem.UserProperties["headerInformation"].Value;
             checkBoxAssign.Checked = storageItem.UserProperties["assignToUser"].Value;
             checkBoxLogging.Checked = storageItem.UserProperties["logging"].Value;
+            IsDirty = false;
         }
 
         public void Apply()
@@ -293,6 +289,7 @@ namespace outlook2jira
             // Keeps the cached flag in step with the stored value without reopening the page.
             debug = checkBoxLogging.Checked;
             storageItem.Save();
+            ThisAddIn.setLogLevel(storageItem);
             // Set after Save so a failed save leaves the page dirty and Apply stays available.
             IsDirty = false;
         }
@@ -335,25 +332,24 @@ namespace outlook2jira
         }
 
         /// <summary>
-        /// KeyPress misses pastes and deletions made without a character key; those edits do not
-        /// mark the page dirty.
+        /// TextChanged follows every edit, typed, pasted or deleted, so each marks the page dirty.
         /// </summary>
-        private void textBoxJiraUrl_KeyPress(object sender, KeyPressEventArgs e)
+        private void textBoxJiraUrl_TextChanged(object sender, EventArgs e)
         {
             IsDirty = true;
         }
 
-        private void textBoxUsername_KeyPress(object sender, KeyPressEventArgs e)
+        private void textBoxUsername_TextChanged(object sender, EventArgs e)
         {
             IsDirty = true;
         }
 
-        private void textBoxPassword_KeyPress(object sender, KeyPressEventArgs e)
+        private void textBoxPassword_TextChanged(object sender, EventArgs e)
         {
             IsDirty = true;
         }
 
-        private void textBoxProjectMapping_KeyPress(object sender, KeyPressEventArgs e)
+        private void textBoxProjectMapping_TextChanged(object sender, EventArgs e)
         {
             IsDirty = true;
         }
@@ -365,21 +361,20 @@ namespace outlook2jira
             new JiraSoapClient(storageItem, textBoxJiraUrl.Text, textBoxUsername.Text, textBoxPassword.Text);
         }
 
-        private void checkBoxHeaderInformation_MouseClick(object sender, MouseEventArgs e)
+        private void checkBoxHeaderInformation_CheckedChanged(object sender, EventArgs e)
         {
             IsDirty = true;
         }
 
-        private void checkBoxAssign_MouseClick(object sender, MouseEventArgs e)
+        private void checkBoxAssign_CheckedChanged(object sender, EventArgs e)
         {
             IsDirty = true;
         }
 
         /// <summary>
-        /// MouseClick ignores keyboard toggling with Space, so such changes do not mark the page
-        /// dirty.
+        /// CheckedChanged follows a toggle by mouse or by Space, so each marks the page dirty.
         /// </summary>
-        private void checkBoxLogging_MouseClick(object sender, MouseEventArgs e)
+        private void checkBoxLogging_CheckedChanged(object sender, EventArgs e)
         {
             IsDirty = true;
         }

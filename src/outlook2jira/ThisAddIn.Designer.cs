@@ -4,6 +4,16 @@ namespace outlook2jira
     [System.Security.Permissions.PermissionSetAttribute(System.Security.Permissions.SecurityAction.Demand, Name = "FullTrust")]
     public sealed partial class ThisAddIn : Microsoft.Office.Tools.Outlook.OutlookAddInBase
     {
+        internal Microsoft.Office.Tools.CustomTaskPaneCollection CustomTaskPanes;
+        internal Microsoft.Office.Interop.Outlook.Application Application;
+
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public ThisAddIn(Microsoft.Office.Tools.Outlook.Factory factory, System.IServiceProvider serviceProvider) :
+                base(factory, serviceProvider, "AddIn", "ThisAddIn")
+        {
+            Globals.Factory = factory;
+        }
+
         [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "10.0.0.0")]
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
@@ -136,5 +146,11 @@ namespace outlook2jira
             this.CustomTaskPanes.Dispose();
             base.OnShutdown();
         }
+    }
+
+    internal sealed partial class Globals
+    {
+        internal static ThisAddIn ThisAddIn;
+        internal static Microsoft.Office.Tools.Outlook.Factory Factory;
     }
 }

@@ -14,9 +14,65 @@ namespace outlook2jira
 {
     public partial class ThisAddIn
     {
+        private static Logger logger;
+        private string menuTag = "outlook2jira";
+        private Outlook.StorageItem storageItem;
+        private Outlook.MailItem mail;
+        private bool isLicenseCheck = true;
+        private ResourceManager resMan = new ResourceManager("outlook2jira.Resources", Assembly.GetExecutingAssembly());
+
         static ThisAddIn()
         {
             logger = LogManager.GetCurrentClassLogger();
+        }
+
+        private void ThisAddIn_Startup(object sender, EventArgs e)
+        {
+            storageItem = StoreItemData();
+            setLogLevel(storageItem);
+            RemoveMenubar();
+            Office.CommandBarPopup menuPopup = (Office.CommandBarPopup)this.Application.ActiveExplorer().CommandBars.ActiveMenuBar.Controls.Add(Office.MsoControlType.msoControlPopup, Type.Missing, Type.Missing, Type.Missing, true);
+            menuPopup.Caption = "Jira";
+            menuPopup.Tag = menuTag;
+            addButton(menuPopup, "Create issue", openCreateIssueDialog);
+            addButton(menuPopup, "Add comment", openAddCommentDialog);
+            addButton(menuPopup, "Credentials...", buttonCredentials_Click);
+            addButton(menuPopup, "Advanced...", buttonAdvanced_Click);
+            addButton(menuPopup, "About", buttonAbout_Click);
+            this.Application.OptionsPagesAdd += new Outlook.ApplicationEvents_11_OptionsPagesAddEventHandler(Application_OptionsPagesAdd);
+            this.Application.ActiveExplorer().SelectionChange += new Outlook.ExplorerEvents_10_SelectionChangeEventHandler(Explorer_SelectionChange);
+        }
+
+        private void addButton(Office.CommandBarPopup menuPopup, string caption, Office._CommandBarButtonEvents_ClickEventHandler handler)
+        {
+            Office.CommandBarButton button = (Office.CommandBarButton)menuPopup.Controls.Add(Office.MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+            button.Caption = caption;
+            button.Click += handler;
+        }
+
+        private void Application_OptionsPagesAdd(Outlook.PropertyPages Pages)
+        {
+            Pages.Add(new ControlOptions(storageItem), "Jira");
+        }
+
+        private void Explorer_SelectionChange()
+        {
+            Outlook.Selection selection = this.Application.ActiveExplorer().Selection;
+            mail = selection.Count > 0 ? selection[1] as Outlook.MailItem : null;
+        }
+
+        // Logging off logs nothing; debugging adds the Debug level.
+        internal static void setLogLevel(Outlook.StorageItem item)
+        {
+            LogManager.GlobalThreshold = !item.UserProperties["logging"].Value ? LogLevel.Off : item.UserProperties["debugging"].Value ? LogLevel.Debug : LogLevel.Info;
+        }
+
+        // The text of an issue or comment: the mail's body, after its header lines when headerInformation is on.
+        internal static string getMailText(Outlook.MailItem mail, Outlook.StorageItem item)
+        {
+            if (!item.UserProperties["headerInformation"].Value)
+                return mail.Body;
+            return "From: " + mail.SenderEmailAddress + "\r\nSent: " + mail.SentOn + "\r\nTo: " + mail.To + "\r\nSubject: " + mail.Subject + "\r\n\r\n" + mail.Body;
         }
 
         private void RemoveMenubar()

@@ -4,7 +4,6 @@ namespace Microsoft.Office.Interop.Outlook
     // This interface is implemented by all user-defined
     // pages, so that we can retrieve and set their state.
     [System.Runtime.InteropServices.Guid("0006307E-0000-0000-C000-000000000046")]
-    [System.Runtime.InteropServices.TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     public interface PropertyPage
     {

@@ -4,7 +4,6 @@ namespace Microsoft.Office.Interop.Outlook
     /// Site given to a hosted property page; the page uses it to report that its state changed.
     /// </summary>
     [System.Runtime.InteropServices.Guid("0006307F-0000-0000-C000-000000000046")]
-    [System.Runtime.InteropServices.TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     public interface PropertyPageSite
     {

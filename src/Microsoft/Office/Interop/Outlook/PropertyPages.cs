@@ -1,7 +1,6 @@
 namespace Microsoft.Office.Interop.Outlook
 {
     // Represents a collection of Property Page objects.
-    [System.Runtime.InteropServices.TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("00063080-0000-0000-C000-000000000046")]
     [System.Reflection.DefaultMember("Item")]
