@@ -43,14 +43,14 @@ namespace outlook2jira
         private bool isDirty;
         private Microsoft.Office.Interop.Outlook.PropertyPageSite site;
         private Microsoft.Office.Interop.Outlook.StorageItem storageItem;
-        private bool debug;
+        private bool logging;
 
         public ControlOptions(Microsoft.Office.Interop.Outlook.StorageItem storageItem)
         {
             this.storageItem = storageItem;
             // Every property read here and in the load handler must already exist on the storage
             // item, or the indexer lookup yields nothing to read Value from.
-            debug = this.storageItem.UserProperties["logging"].Value;
+            logging = this.storageItem.UserProperties["logging"].Value;
             InitializeComponent();
         }
 
@@ -287,7 +287,7 @@ namespace outlook2jira
             storageItem.UserProperties["assignToUser"].Value = checkBoxAssign.Checked;
             storageItem.UserProperties["logging"].Value = checkBoxLogging.Checked;
             // Keeps the cached flag in step with the stored value without reopening the page.
-            debug = checkBoxLogging.Checked;
+            logging = checkBoxLogging.Checked;
             storageItem.Save();
             ThisAddIn.setLogLevel(storageItem);
             // Set after Save so a failed save leaves the page dirty and Apply stays available.
