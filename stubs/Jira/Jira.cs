@@ -109,8 +109,9 @@ public class JiraServer
             case "addComment":
                 if (!Issues.ContainsKey((string)args[1]))
                     throw new Exception("Issue " + args[1] + " does not exist.");
-                Comments[(string)args[1]].Add(((Dictionary<string, string>)args[2])["body"]);
-                Console.WriteLine("Comment on " + args[1] + ":\n" + ((Dictionary<string, string>)args[2])["body"]);
+                string body = ((Dictionary<string, string>)args[2])["body"];
+                Comments[(string)args[1]].Add(body);
+                Console.WriteLine("Comment on " + args[1] + ":\n" + body);
                 return "";
         }
         throw new Exception("No such operation '" + name + "'.");
